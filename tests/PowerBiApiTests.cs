@@ -40,7 +40,8 @@ public class PowerBiApiTests : IDisposable
     public void CreateDatasetThenGetDatasetsListsIt()
     {
         PowerBiApi.CreateDataset(PowerBiApi.proba());
-        Assert.Equal("SalesMarketing", PowerBiApi.GetDatasets().Single().Name);
+        PowerBiApi.CreateDataset(PowerBiApi.proba());
+        Assert.Equal(new[] { "SalesMarketing", "SalesMarketing" }, PowerBiApi.GetDatasets().Select(d => d.Name));
     }
 
     [Fact]

@@ -74,6 +74,7 @@ public class PowerBiApi
             stream.Write(jsonArray, 0, jsonArray.Length);
 
             HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
+            httpWebResponse.Close();
         }
     }
 
