@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -57,7 +58,11 @@ public class PowerBiApiTests : IDisposable
     {
         PowerBiApi.CreateDataset(PowerBiApi.proba());
         Assert.Equal("Product", PowerBiApi.GetTables(PowerBiApi.GetDatasetId("SalesMarketing")).Single().name);
+        var output = new StringWriter();
+        Console.SetOut(output);
         Assert.Null(PowerBiApi.GetTables("unknown"));
+        Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+        Assert.Contains("NO api acces to table", output.ToString());
     }
 
     [Fact]
