@@ -71,7 +71,7 @@ public class PowerBiService : IDisposable
             HttpListenerContext context;
             try { context = listener.GetContext(); }
             catch (Exception) { return; } // stopped by Dispose
-            lock (datasets) Answer(context);
+            Answer(context);
         }
     }
 
