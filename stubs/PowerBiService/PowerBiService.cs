@@ -83,6 +83,8 @@ public class PowerBiService : IDisposable
         string auth = request.Headers["Authorization"] ?? "";
         Match tables = Regex.Match(route, "^GET /v1.0/myorg/datasets/([^/]+)/tables$");
         Match rows = Regex.Match(route, "^POST /v1.0/myorg/datasets/([^/]+)/tables/([^/]+)/rows$");
+        JObject dataset = Dataset((tables.Success ? tables : rows).Groups[1].Value);
+        JObject table = Table(dataset, rows.Groups[2].Value);
         int status = 200;
         JToken answer = null;
         string note = "";
@@ -90,21 +92,20 @@ public class PowerBiService : IDisposable
             status = 403;
         else if (route == "POST /v1.0/myorg/datasets")
         {
-            JObject dataset = JObject.Parse(body);
-            dataset["id"] = Guid.NewGuid().ToString();
-            datasets.Add(dataset);
+            JObject created = JObject.Parse(body);
+            created["id"] = Guid.NewGuid().ToString();
+            datasets.Add(created);
             status = 201;
-            answer = new JObject { ["id"] = dataset["id"], ["name"] = dataset["name"] };
+            answer = new JObject { ["id"] = created["id"], ["name"] = created["name"] };
         }
         else if (route == "GET /v1.0/myorg/datasets")
             answer = new JObject { ["value"] = new JArray(datasets.Select(d => new JObject { ["id"] = d["id"], ["name"] = d["name"] })) };
         else if (route == "GET /v1.0/myorg/groups")
             answer = new JObject { ["value"] = groups };
-        else if (tables.Success && Dataset(tables.Groups[1].Value) != null)
-            answer = new JObject { ["value"] = new JArray(Dataset(tables.Groups[1].Value)["tables"].Select(t => new JObject { ["name"] = t["name"] })) };
-        else if (rows.Success && Table(Dataset(rows.Groups[1].Value), rows.Groups[2].Value) != null)
+        else if (tables.Success && dataset != null)
+            answer = new JObject { ["value"] = new JArray(dataset["tables"].Select(t => new JObject { ["name"] = t["name"] })) };
+        else if (rows.Success && table != null)
         {
-            JObject table = Table(Dataset(rows.Groups[1].Value), rows.Groups[2].Value);
             if (table["rows"] == null)
                 table["rows"] = new JArray();
             ((JArray)table["rows"]).Merge(JObject.Parse(body)["rows"]);
