@@ -189,14 +189,14 @@ public class PowerBiApi
         }
     }
 
-    public static string GetDatasetId(string TableName)
+    public static string GetDatasetId(string datasetName)
     {
         Datasets datasets = new Datasets();
         datasets.value = GetDatasets();
         string result = null;
         for (int i = 0; i < datasets.value.Length; i++)
         {
-            if (datasets.value[i].Name == TableName)
+            if (datasets.value[i].Name == datasetName)
             {
                 result = datasets.value[i].Id;
             }
