@@ -50,8 +50,7 @@ public class PowerBiApi
         column column1 = new column() { name = "ProductID", dataType = "Int64" };
         table.columns.Add(column1);
         data.tables.Add(table);
-        string json = JsonConvert.SerializeObject(data);
-        return json;
+        return JsonConvert.SerializeObject(data);
     }
 
     public static void CreateDataset(string datasetJson)
